@@ -211,9 +211,10 @@ public class Enemy : MonoBehaviour
 			skillPriorityCount += Skill.Priority;
 		}
 
-		// The upper bound is exclusive for integers, so this draws 1..skillPriorityCount, one past
-		// the last range. That extra number matches no range and falls through to the first skill.
-		int randomMoveNumber = UnityEngine.Random.Range(1, skillPriorityCount + 1);
+		// The upper bound is exclusive for integers, so this draws 1..skillPriorityCount - 1, the
+		// numbers the ranges cover. Only when every Priority is 0 does it fall through to the first
+		// skill.
+		int randomMoveNumber = UnityEngine.Random.Range(1, skillPriorityCount);
 		bool moveFound = false;
 
 		foreach (EnemySkillSelection Skill in SkillSelectionList)
@@ -310,9 +311,9 @@ public class Enemy : MonoBehaviour
 		int CritRandomizer = UnityEngine.Random.Range(0, 100);
 		bool isCrit = false;
 
-		// Range(0,100) gives 0..99 and the test is <=, so a chance of 0 still crits on a roll of 0
-		// (1 in 100).
-		if (CritRandomizer <= CritChance)
+		// Range(0,100) gives 0..99 and the test is <, so a chance of 0 never crits and 100 always
+		// does.
+		if (CritRandomizer < CritChance)
 		{
 			damageTaken = damageTaken * attackScript.CritDamageMultiplier;
 			isCrit = true;

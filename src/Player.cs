@@ -239,7 +239,7 @@ public class Player : MonoBehaviour
 		int CritRandomizer = UnityEngine.Random.Range(0, 100);
 		bool isCrit = false;
 
-		if (CritRandomizer <= CritChance)
+		if (CritRandomizer < CritChance)
 		{
 			damageTaken = damageTaken * currentSkill.CritDamageMultiplier;
 			isCrit = true;
@@ -472,6 +472,8 @@ public class Player : MonoBehaviour
 
 	public void CheckReviveStatus(SkillPrefab currentSkill, GameObject currentTurn, Player playerScript, Text battleText)
 	{
+		BattleManagerScript.currentState = "Standby";
+
 		// A living target gains or extends an auto-revive; a dead target is revived at once.
 		if (BattleManagerScript.DeadPlayers.IndexOf(gameObject) < 0)
 		{
@@ -500,6 +502,9 @@ public class Player : MonoBehaviour
 				BuffList.Add(new BuffList(currentSkill, currentSkill.buffDuration, NewAutoReviveBuffImage, NewAutoReviveBuffImage.GetComponentInChildren<Text>()));
 			}
 
+			playerScript.currentMana -= currentSkill.ManaCost;
+			playerScript.manaText.text = string.Format("{0}/{1}", playerScript.currentMana, playerScript.maxMana);
+			playerScript.ManaBar.value = playerScript.currentMana;
 			StartCoroutine(AutoReviveText(battleText, hasAutoRevive));
 		}
 		else
