@@ -198,22 +198,15 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void AttackBuffRaisesDamage()
+	public void AttackBuffRaisesDamageThenExtendsAndExpires()
 	{
 		EnemiesWait();
 		Play("Defend", "Battle Cry", "Knight", "Attack", "Goblin");
-
 		Assert.Equal(50, battle.Goblin.currentHealth);
 		Assert.Contains("Knight's damage was buffed!", log.ToString());
-	}
 
-	[Fact]
-	public void AttackBuffExtendsAndExpiresBack()
-	{
-		EnemiesWait();
-		Play("Defend", "Battle Cry", "Knight", "Defend", "Battle Cry");
+		Play("Battle Cry");
 		battle.Click("Knight");
-
 		// 3 turns, less the tick at the Knight's turn, plus 3 more.
 		Assert.Equal(30, battle.Knight.Damage);
 		Assert.Equal(5, battle.Knight.BuffList.Find(b => b.buffScript.isAttackBuff).buffDuration);
