@@ -482,11 +482,11 @@ public class Player : MonoBehaviour
 			{
 				if (buffList.buffScript.isRevive)
 				{
-					// Extending keeps the larger heal percent of the two, written onto the stored
-					// skill itself.
+					// Extending keeps the larger heal percent of the two by keeping the skill that
+					// has it; the skills themselves are left unchanged.
 					if (currentSkill.HealPercent > buffList.buffScript.HealPercent)
 					{
-						buffList.buffScript.HealPercent = currentSkill.HealPercent;
+						buffList.buffScript = currentSkill;
 					}
 
 					buffList.buffDuration += currentSkill.buffDuration;
@@ -525,7 +525,7 @@ public class Player : MonoBehaviour
 		}
 
 		soundPlayer.clip = reviveSound;
-		soundPlayer.PlayOneShot(healSound);
+		soundPlayer.PlayOneShot(reviveSound);
 
 		yield return new WaitForSeconds(1);
 		BattleManagerScript.EndTurn();
@@ -547,7 +547,7 @@ public class Player : MonoBehaviour
 		playerScript.manaText.text = string.Format("{0}/{1}", playerScript.currentMana, playerScript.maxMana);
 		playerScript.ManaBar.value = playerScript.currentMana;
 		soundPlayer.clip = reviveSound;
-		soundPlayer.PlayOneShot(healSound);
+		soundPlayer.PlayOneShot(reviveSound);
 		
 		StartCoroutine(ReviveText(currentSkill, battleText));
 	}
@@ -565,7 +565,7 @@ public class Player : MonoBehaviour
 		healthText.text = string.Format("{0}/{1}", currentHealth, maxHealth);
 
 		soundPlayer.clip = reviveSound;
-		soundPlayer.PlayOneShot(healSound);
+		soundPlayer.PlayOneShot(reviveSound);
 		
 		StartCoroutine(ReviveText(buffSkill, battleText));
 	}
