@@ -122,7 +122,7 @@ public class Enemy : MonoBehaviour
 		foreach (BuffListEnemy buffListEnemy in BuffList)
 		{
 			buffListEnemy.buffDuration--;
-			int tempDuration = int.Parse(buffListEnemy.buffText.text.ToString()) - 1;
+			int tempDuration = int.Parse(buffListEnemy.buffText.text) - 1;
 			buffListEnemy.buffText.text = tempDuration.ToString();
 
 			if (buffListEnemy.buffDuration <= 0)

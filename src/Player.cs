@@ -163,7 +163,7 @@ public class Player : MonoBehaviour
 		foreach (BuffList buffList in BuffList)
 		{
 			buffList.buffDuration--;
-			int tempDuration = int.Parse(buffList.buffText.text.ToString()) - 1;
+			int tempDuration = int.Parse(buffList.buffText.text) - 1;
 			buffList.buffText.text = tempDuration.ToString();
 
 			if (buffList.buffDuration <= 0)
